@@ -69,7 +69,7 @@ public class WAMembershipProvider : MembershipProvider
         {
             SqlParameter[] parameters = new SqlParameter[1];
             parameters[0] = new SqlParameter("@UserName", username);
-            string cmdText = "delete from users where username=@UserName";
+            string cmdText = "delete from T_Administrators where LoginName=@UserName";
             int result = SqlHelper.ExecuteNonQuery(_connectionString, CommandType.Text, cmdText, parameters);
             if (result >= 1)
             {
@@ -88,16 +88,16 @@ public class WAMembershipProvider : MembershipProvider
     {
         try
         {
-            string scalarText = "select count(*) from users";
+            string scalarText = "select count(*) from T_Administrators";
             int count = int.Parse(SqlHelper.ExecuteScalar(_connectionString, CommandType.Text, scalarText).ToString());
             totalRecords = count;
             MembershipUserCollection users = new MembershipUserCollection();
-            string cmdText = "select * from users";
+            string cmdText = "select * from T_Administrators";
             using (SqlDataReader reader = SqlHelper.ExecuteReader(_connectionString, CommandType.Text, cmdText))
             {
                 while (reader.Read())
                 {
-                    MembershipUser user = new MembershipUser(this.Name, reader.GetString(reader.GetOrdinal("UserName")), reader.GetString(reader.GetOrdinal("UserName")),
+                    MembershipUser user = new MembershipUser(this.Name, reader.GetString(reader.GetOrdinal("LoginName")), reader.GetString(reader.GetOrdinal("LoginName")),
                         reader.GetString(reader.GetOrdinal("Email")), null, null, true, false, DateTime.Now, DateTime.Now, DateTime.Now, DateTime.Now, DateTime.Now);
                     users.Add(user);
                 }
