@@ -18,19 +18,23 @@ def tsql(sql):
 
 
 def statements(text):
-    part = ''
+    """The statements of a batch, split at the semicolons that end one: SQLite takes one at a time."""
+    parts, part = [], ''
     for piece in text.split(';'):
         part += piece + ';'
         if sqlite3.complete_statement(part):
-            if part.strip(' \t\r\n;'):
-                yield part.rstrip(' \t\r\n;')
+            parts.append(part)
             part = ''
-    if part.strip(' \t\r\n;'):
-        yield part.rstrip(' \t\r\n;')
+    return [s.rstrip(' \t\r\n;') for s in parts + [part] if s.strip(' \t\r\n;')]
 
 
 def b_varchar(s):
     return bytes([len(s)]) + s.encode('utf-16le')
+
+
+def nvarchar(value):
+    data = str(value).encode('utf-16le')
+    return struct.pack('<H', len(data)) + data
 
 
 def token(kind, body):
@@ -49,12 +53,12 @@ def column(name, values):
         return (struct.pack('<IHBB', 0, 1, 0x26, size) + b_varchar(name),
                 lambda v: b'\0' if v is None else bytes([size]) + v.to_bytes(size, 'little', signed=True))
     return (struct.pack('<IHBH', 0, 1, 0xE7, 8000) + COLLATION + b_varchar(name),
-            lambda v: b'\xff\xff' if v is None else struct.pack('<H', len(str(v).encode('utf-16le'))) + str(v).encode('utf-16le'))
+            lambda v: b'\xff\xff' if v is None else nvarchar(v))
 
 
 def execute(text, params):
     out = b''
-    parts = list(statements(text))
+    parts = statements(text)
     for i, sql in enumerate(parts):
         command = {'insert': 0xC3, 'delete': 0xC4, 'update': 0xC5}.get(sql.split()[0].lower(), 0xC1)
         try:
@@ -91,16 +95,14 @@ def rpc(data):
             maxlen = struct.unpack_from('<H', data, p)[0]
             p += 7
             if maxlen == 0xFFFF:
-                total = struct.unpack_from('<Q', data, p)[0]
+                null = data[p:p + 8] == b'\xff' * 8
                 p += 8
-                raw = b''
-                while total != 0xFFFFFFFFFFFFFFFF:
+                raw, chunk = b'', 0 if null else 1
+                while chunk:
                     chunk = struct.unpack_from('<I', data, p)[0]
                     raw += data[p + 4:p + 4 + chunk]
                     p += 4 + chunk
-                    if not chunk:
-                        break
-                value = raw.decode('utf-16le') if total != 0xFFFFFFFFFFFFFFFF else None
+                value = None if null else raw.decode('utf-16le')
             else:
                 length = struct.unpack_from('<H', data, p)[0]
                 value = None if length == 0xFFFF else data[p + 2:p + 2 + length].decode('utf-16le')
@@ -127,7 +129,7 @@ def login():
 class Tds(socketserver.StreamRequestHandler):
     def handle(self):
         while True:
-            kind, data = None, b''
+            data = b''
             while True:
                 head = self.rfile.read(8)
                 if len(head) < 8:
