@@ -126,6 +126,7 @@ public class ProviderTests
         Assert.Equal(new[] { "编辑", "项目管理员" }, Roles.GetRolesForUser("role1"));
         string sql = "select Operator from T_UserRole ur join T_Administrators u on u.ID=ur.UserID where u.LoginName=@LoginName";
         Assert.Equal("admin", SqlHelper.ExecuteScalar(ConfigurationManager.ConnectionStrings["WAConnectionString"].ConnectionString, CommandType.Text, sql, new SqlParameter("@LoginName", "role1")));
+        InRequest("admin", () => Assert.ThrowsAny<Exception>(() => Roles.AddUsersToRoles(new[] { "nobody" }, new[] { "编辑" })));
     }
 
     [Fact]
@@ -135,5 +136,6 @@ public class ProviderTests
         InRequest("admin", () => Roles.AddUsersToRoles(new[] { "role2" }, new[] { "编辑", "项目管理员" }));
         Roles.RemoveUsersFromRoles(new[] { "role2" }, new[] { "编辑" });
         Assert.Equal(new[] { "项目管理员" }, Roles.GetRolesForUser("role2"));
+        Assert.ThrowsAny<Exception>(() => Roles.RemoveUsersFromRoles(new[] { "role2" }, new[] { "nobody" }));
     }
 }

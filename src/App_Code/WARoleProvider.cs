@@ -50,6 +50,7 @@ public class WARoleProvider : RoleProvider
         catch (Exception ex)
         {
             Logger.WriteErrorLog("给用户添加角色失败：" + ex);
+            throw;
         }
     }
 
@@ -171,6 +172,7 @@ public class WARoleProvider : RoleProvider
         catch (Exception ex)
         {
             Logger.WriteErrorLog("删除用户拥有的角色出错：" + ex);
+            throw;
         }
     }
 
