@@ -12,7 +12,7 @@ COLLATION = bytes.fromhex('0904d00034')
 
 def tsql(sql):
     """The T-SQL that the project uses, in SQLite's words."""
-    sql = re.sub(r'(?i)\bint\s+identity\s*\(\s*1\s*,\s*1\s*\)', 'INTEGER', sql)
+    sql = re.sub(r'(?i)\bint\s+identity\s*\(\s*1\s*,\s*1\s*\)\s+PRIMARY\s+KEY', 'INTEGER PRIMARY KEY AUTOINCREMENT', sql)
     sql = re.sub(r"(?<=[\s(,=])N'", "'", sql)
     return re.sub(r'(?is)\boutput\s+inserted\.(\w+)(.*)', r'\2 RETURNING \1', sql)
 

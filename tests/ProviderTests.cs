@@ -107,9 +107,12 @@ public class ProviderTests
     public void DeleteUserRemovesAdministrator()
     {
         Create("delete1");
+        InRequest("admin", () => Roles.AddUsersToRoles(new[] { "delete1" }, new[] { "编辑" }));
         Assert.True(Membership.DeleteUser("delete1"));
         Assert.Null(Membership.GetUser("delete1"));
         Assert.False(Membership.DeleteUser("delete1"));
+        Create("delete2");
+        Assert.Empty(Roles.GetRolesForUser("delete2"));
     }
 
     [Fact]
