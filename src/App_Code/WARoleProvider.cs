@@ -36,8 +36,8 @@ public class WARoleProvider : RoleProvider
             string sql = string.Empty;
             foreach (string loginName in usernames)
             {
-                string userId = "select ID from [T_Administrators] where LoginName=@LoginName";
-                int uid = int.Parse(SqlHelper.ExecuteScalar(_connectionString, CommandType.Text, userId, new SqlParameter("@LoginName", loginName)).ToString());
+                string userIdSql = "select ID from [T_Administrators] where LoginName=@LoginName";
+                int uid = int.Parse(SqlHelper.ExecuteScalar(_connectionString, CommandType.Text, userIdSql, new SqlParameter("@LoginName", loginName)).ToString());
                 foreach (string roleName in roleNames)
                 {
                     string roleIdSql = "select roleid from T_Role where RoleName=@RoleName";
@@ -158,8 +158,8 @@ public class WARoleProvider : RoleProvider
             string sql = string.Empty;
             foreach (string username in usernames)
             {
-                string userId = "select ID from [T_Administrators] where LoginName=@LoginName";
-                int uid = int.Parse(SqlHelper.ExecuteScalar(_connectionString, CommandType.Text, userId, new SqlParameter("@LoginName", username)).ToString());
+                string userIdSql = "select ID from [T_Administrators] where LoginName=@LoginName";
+                int uid = int.Parse(SqlHelper.ExecuteScalar(_connectionString, CommandType.Text, userIdSql, new SqlParameter("@LoginName", username)).ToString());
                 foreach (string roleName in roleNames)
                 {
                     string roleIdSql = "select roleid from T_Role where RoleName=@RoleName";
