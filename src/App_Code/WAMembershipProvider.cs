@@ -89,8 +89,7 @@ public class WAMembershipProvider : MembershipProvider
         try
         {
             string scalarText = "select count(*) from T_Administrators";
-            int count = int.Parse(SqlHelper.ExecuteScalar(_connectionString, CommandType.Text, scalarText).ToString());
-            totalRecords = count;
+            totalRecords = int.Parse(SqlHelper.ExecuteScalar(_connectionString, CommandType.Text, scalarText).ToString());
             MembershipUserCollection users = new MembershipUserCollection();
             string cmdText = "select * from T_Administrators";
             using (SqlDataReader reader = SqlHelper.ExecuteReader(_connectionString, CommandType.Text, cmdText))
